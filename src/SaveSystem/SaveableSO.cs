@@ -10,7 +10,7 @@ namespace GarviTec.Core.SaveSystem
     /// Base for settings assets stored under _saveKey, in one shared local JSON file and as one
     /// PlayFab user-data entry. Subclasses supply the JSON form and restore from it.
     /// </summary>
-    public abstract class SaveableSO : ScriptableObject
+    public abstract class SaveableSO : ScriptableObject, ISaveable
     {
         [Tooltip("Unique identifier for this saveable object.")]
         public string _saveKey { get; protected set; }
@@ -23,9 +23,24 @@ namespace GarviTec.Core.SaveSystem
         [SerializeField]
         private string _localSaveFileName = "save.json";
 
+        public string SaveKey => _saveKey;
+
         public abstract string GenerateJson();
         public abstract void RestoreFromJson(string json);
         public abstract void SaveAndApply();
+
+        /// <summary>
+        /// The entry in the nested form that SaveLocal writes, so either side can read save.json.
+        /// </summary>
+        public object CaptureState()
+        {
+            return JsonConvert.DeserializeObject(GenerateJson());
+        }
+
+        public void RestoreState(object state)
+        {
+            RestoreFromJson(JsonConvert.SerializeObject(state));
+        }
 
         /// <summary>
         /// Creates default configuration and persists it locally if none exists yet.

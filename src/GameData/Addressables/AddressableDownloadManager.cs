@@ -9,6 +9,7 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace GarviTec.Core.GameData.Addressables
 {
+    using Addressables = UnityEngine.AddressableAssets.Addressables;
 
 
     /// <summary>

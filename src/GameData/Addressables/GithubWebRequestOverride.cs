@@ -8,6 +8,8 @@ using UnityEngine.Networking;
 
 namespace GarviTec.Core.GameData.Addressables
 {
+    using Addressables = UnityEngine.AddressableAssets.Addressables;
+
     /// <summary>
     /// Fetches the platform manifest, then installs an Addressables web request override that
     /// points each bundle request at its stored release asset, waiting for a connection first when

@@ -1,0 +1,10 @@
+namespace GarviTec.Core.Events
+{
+    /// <summary>
+    /// The value of an event that carries nothing.
+    /// </summary>
+    [System.Serializable]
+    public struct Void
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GarviTec.Core.Events
+{
+    [CreateAssetMenu(menuName = "GarviTec/Core/Events/Void Event Channel")]
+    public class VoidEventChannelSO : EventChannelSO<Void>
+    {
+    }
+}

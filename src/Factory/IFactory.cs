@@ -1,0 +1,7 @@
+namespace GarviTec.Core.Factory
+{
+    public interface IFactory<T>
+    {
+        T Create();
+    }
+}
