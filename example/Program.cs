@@ -131,7 +131,6 @@ namespace Example
             Console.WriteLine($"FPS text:          {fpsText.text}");
             Console.WriteLine($"Device FPS:        current {device.currentFPS}, lowest {device.lowestFPS}, highest {device.highestFPS}, average {device.averageFPS}");
             Console.WriteLine(requestedMenu != null ? $"Menu requested:    {requestedMenu.name}" : $"No menu requested within {TimeLimitSeconds} s.");
-            Host.Reset();
             Directory.Delete(persistentData, true);
             return requestedMenu != null ? 0 : 1;
         }

@@ -109,8 +109,10 @@ namespace GarviTec.Core.Tests
             Assert.True(first.gameObject.activeSelf);
             Assert.Equal("Texts", first.transform.parent.name);
 
+            first.transform.SetParent(new GameObject("Screen").transform);
             pool.Return(first);
             Assert.False(first.gameObject.activeSelf);
+            Assert.Equal("Texts", first.transform.parent.name);
             Assert.Same(first, pool.Request());
             Assert.NotSame(first, pool.Request());
         }

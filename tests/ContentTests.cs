@@ -149,12 +149,15 @@ namespace GarviTec.Core.Tests
         }
 
         [Fact]
-        public void ReportsTheFailureOfABundleThatTheManifestLacks()
+        public void ReportsTheFailureOfABundleThatTheManifestLacksOnTheChannelAndTheScreen()
         {
+            var screen = new DownloadScreen(connection, download);
             Download("Extra");
 
             Assert.Equal("started", events[0]);
             Assert.StartsWith("failed: Unable to load asset bundle from : https://github.com/:RepoOwner:/", events[1]);
+            Assert.StartsWith("Unable to load asset bundle", screen.Status.text);
+            Assert.Equal("", screen.Progress.text);
         }
 
         [Fact]

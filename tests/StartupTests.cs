@@ -17,66 +17,78 @@ using Xunit;
 
 namespace GarviTec.Core.Tests
 {
-    public class DownloadScreenTests : PlayerTest
+    /// <summary>
+    /// The download screen as a scene holds it: the controller with its status and progress texts
+    /// (the status localized), and a listener passing the channel's progress text and failures on.
+    /// </summary>
+    public sealed class DownloadScreen
     {
-        private readonly InternetConnectionChannelSO connection;
-        private readonly AddressablesDownloadEventChannelSO download;
-        private readonly GameObject progressPanel;
-        private readonly TextMeshProUGUI status;
-        private readonly TextMeshProUGUI progress;
-        private readonly AddressablesDownloadController controller;
-        private readonly List<string> callbacks = new List<string>();
-        private readonly List<string> listenerTexts = new List<string>();
+        public readonly GameObject ProgressPanel = new GameObject("Progress Panel");
+        public readonly TextMeshProUGUI Status = Host.Add<TextMeshProUGUI>(new GameObject("Status"));
+        public readonly TextMeshProUGUI Progress = Host.Add<TextMeshProUGUI>(new GameObject("Progress"));
+        public readonly AddressablesDownloadController Controller;
+        public readonly List<string> Callbacks = new List<string>();
+        public readonly List<string> ListenerTexts = new List<string>();
 
-        public DownloadScreenTests()
+        public DownloadScreen(InternetConnectionChannelSO connection, AddressablesDownloadEventChannelSO download)
         {
-            connection = Host.Asset<InternetConnectionChannelSO>();
-            download = Host.Asset<AddressablesDownloadEventChannelSO>();
-            progressPanel = new GameObject("Progress Panel");
-            progressPanel.SetActive(false);
-            status = Host.Add<TextMeshProUGUI>(new GameObject("Status"));
-            progress = Host.Add<TextMeshProUGUI>(new GameObject("Progress"));
-            var translation = Host.Add<LocalizeStringEvent>(status.gameObject);
-            translation.OnUpdateString.AddListener(text => status.text = text);
+            ProgressPanel.SetActive(false);
+            var translation = Host.Add<LocalizeStringEvent>(Status.gameObject);
+            translation.OnUpdateString.AddListener(text => Status.text = text);
             LocalizationSettings.StringTables["UI"] = new Dictionary<string, string> { ["Downloading"] = "Downloading...", ["NoInternet"] = "Offline", ["UpToDate"] = "Up to date" };
 
-            GameObject screen = Inactive("Download Screen");
-            controller = Host.Add<AddressablesDownloadController>(screen, new
+            var screen = new GameObject("Download Screen");
+            screen.SetActive(false);
+            Controller = Host.Add<AddressablesDownloadController>(screen, new
             {
                 _channel = download,
                 _connectionChannel = connection,
-                _downloadGameObject = progressPanel,
-                _downloadStatusText = status,
-                _downloadProgressText = progress,
+                _downloadGameObject = ProgressPanel,
+                _downloadStatusText = Status,
+                _downloadProgressText = Progress,
                 _text_translations_events = translation,
                 _Downloading_Game_Translation = new LocalizedString("UI", "Downloading"),
                 _No_Internet_Translation = new LocalizedString("UI", "NoInternet"),
                 _Game_UpToDate_Translation = new LocalizedString("UI", "UpToDate")
             });
-            controller.RegisterListener("OnDownloadFinished", _ => callbacks.Add("finished"));
-            controller.RegisterListener("OnVersionMismatch", _ => callbacks.Add("mismatch"));
+            Controller.RegisterListener("OnDownloadFinished", _ => Callbacks.Add("finished"));
+            Controller.RegisterListener("OnVersionMismatch", _ => Callbacks.Add("mismatch"));
             var progressText = new UnityEvent<string>();
-            progressText.AddListener(listenerTexts.Add);
+            progressText.AddListener(ListenerTexts.Add);
             var failure = new UnityEvent<string>();
-            failure.AddListener(error => listenerTexts.Add("failed: " + error));
+            failure.AddListener(error => ListenerTexts.Add("failed: " + error));
             Host.Add<AddressableDownloadEventListener>(screen, new { _channel = download, OnProgressUpdatedText = progressText, OnDownloadFailed = failure });
             screen.SetActive(true);
+        }
+    }
+
+    public class DownloadScreenTests : PlayerTest
+    {
+        private readonly InternetConnectionChannelSO connection;
+        private readonly AddressablesDownloadEventChannelSO download;
+        private readonly DownloadScreen screen;
+
+        public DownloadScreenTests()
+        {
+            connection = Host.Asset<InternetConnectionChannelSO>();
+            download = Host.Asset<AddressablesDownloadEventChannelSO>();
+            screen = new DownloadScreen(connection, download);
         }
 
         [Fact]
         public void ShowsTheDownloadAndCallsBackWhenItFinishes()
         {
             download.RaiseDownloadStarted(2 * 1048576);
-            Assert.True(progressPanel.activeSelf);
-            Assert.Equal("Downloading...", status.text);
+            Assert.True(screen.ProgressPanel.activeSelf);
+            Assert.Equal("Downloading...", screen.Status.text);
 
             download.RaiseProgressUpdated(0.5f);
-            Assert.Equal("<size=90%>1.00 MB/2.00 MB \n <size=100%>50.0%", progress.text);
-            Assert.Equal(new[] { "50%" }, listenerTexts);
+            Assert.Equal("<size=90%>1.00 MB/2.00 MB \n <size=100%>50.0%", screen.Progress.text);
+            Assert.Equal(new[] { "50%" }, screen.ListenerTexts);
 
             download.RaiseDownloadComplete();
-            Assert.Equal("Up to date", status.text);
-            Assert.Equal(new[] { "finished" }, callbacks);
+            Assert.Equal("Up to date", screen.Status.text);
+            Assert.Equal(new[] { "finished" }, screen.Callbacks);
         }
 
         [Fact]
@@ -84,34 +96,33 @@ namespace GarviTec.Core.Tests
         {
             download.RaiseDownloadStarted(1536);
             download.RaiseProgressUpdated(0.5f);
-            Assert.StartsWith("<size=90%>768.00 B/1.50 KB", progress.text);
+            Assert.StartsWith("<size=90%>768.00 B/1.50 KB", screen.Progress.text);
 
             download.RaiseGameOutDated();
-            Assert.Equal(("", ""), (status.text, progress.text));
-            Assert.Equal(new[] { "mismatch" }, callbacks);
+            Assert.Equal(("", ""), (screen.Status.text, screen.Progress.text));
+            Assert.Equal(new[] { "mismatch" }, screen.Callbacks);
         }
 
         [Fact]
-        public void ShowsAFailedDownloadAndALostConnection()
+        public void PassesFailuresOnAndShowsALostConnection()
         {
             download.RaiseDownloadFailed("Unable to load asset bundle");
-            Assert.Equal(("Unable to load asset bundle", ""), (status.text, progress.text));
-            Assert.Equal(new[] { "failed: Unable to load asset bundle" }, listenerTexts);
+            Assert.Equal(new[] { "failed: Unable to load asset bundle" }, screen.ListenerTexts);
 
             connection.NotifyConnectionStatus(false);
-            Assert.Equal("Offline", status.text);
+            Assert.Equal("Offline", screen.Status.text);
         }
 
         [Fact]
         public void ARemovedCallbackIsNoLongerCalled()
         {
-            UnityAction<CallbackHandler.CallbackEventData> call = _ => callbacks.Add("removed");
-            controller.RegisterListener("OnDownloadFinished", call);
-            controller.RemoveListener("OnDownloadFinished", call);
+            UnityAction<CallbackHandler.CallbackEventData> call = _ => screen.Callbacks.Add("removed");
+            screen.Controller.RegisterListener("OnDownloadFinished", call);
+            screen.Controller.RemoveListener("OnDownloadFinished", call);
             download.RaiseDownloadComplete();
 
-            Assert.Equal(new[] { "finished" }, callbacks);
-            Assert.Single(controller.delegates, entry => entry.eventID == "OnDownloadFinished");
+            Assert.Equal(new[] { "finished" }, screen.Callbacks);
+            Assert.Single(screen.Controller.delegates, entry => entry.eventID == "OnDownloadFinished");
         }
     }
 
