@@ -139,6 +139,17 @@ namespace GarviTec.Core.Tests
         }
 
         [Fact]
+        public void StartsOnceTheOverrideIsInstalledWhenAlreadyOnlineAtStart()
+        {
+            connection.NotifyConnectionStatus(true);
+            Host.Add<GitHubWebRequestOverride>(new GameObject("Override"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection });
+            Host.Add<AddressableDownloadManager>(new GameObject("Download"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection, GameConfig = config, labels = new[] { "Core" } });
+
+            Host.RunUntil(() => events.Contains("completed"), 10f);
+            Assert.Equal(new[] { "started", "completed" }, events);
+        }
+
+        [Fact]
         public void ReportsTheGameOutdatedInsteadOfDownloading()
         {
             config.GameAvailableVersion = "2.0";

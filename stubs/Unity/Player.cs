@@ -132,7 +132,7 @@ namespace UnityEngine
 
         private static void Write(LogType type, string message, string stackTrace)
         {
-            Console.WriteLine(type == LogType.Log ? message : $"{type}: {message}");
+            Console.WriteLine(type == LogType.Log ? message : type == LogType.Exception ? $"{type}: {message}\n{stackTrace}" : $"{type}: {message}");
             Application.OnLog(message, stackTrace, type);
         }
     }

@@ -83,7 +83,7 @@ namespace GarviTec.Core.GameData.Addressables
             else
             {
                 GameLogger.LogWarning("Waiting for internet or WebRequestOverride completion.", this);
-                _isWaitingForConnection = true;
+                _isWaitingForConnection = !hasInternet;
             }
         }
 
