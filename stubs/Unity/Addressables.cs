@@ -119,7 +119,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             this.op = op;
         }
 
-        public bool IsDone => op.IsDone;
         public AsyncOperationStatus Status => op.status;
         public Exception OperationException => op.exception;
         public TObject Result => op.result is TObject result ? result : default;

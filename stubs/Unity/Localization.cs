@@ -17,8 +17,8 @@ namespace UnityEngine.Localization
             TableEntryReference = tableEntryReference;
         }
 
-        public string TableReference { get; set; }
-        public string TableEntryReference { get; set; }
+        public string TableReference { get; }
+        public string TableEntryReference { get; }
 
         public string GetLocalizedString()
         {
@@ -56,7 +56,7 @@ namespace UnityEngine.Localization.Components
             }
         }
 
-        public void RefreshString()
+        private void RefreshString()
         {
             if (_stringReference != null)
             {

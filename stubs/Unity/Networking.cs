@@ -27,7 +27,6 @@ namespace UnityEngine.Networking
         public string url { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri)
@@ -65,9 +64,8 @@ namespace UnityEngine.Networking
                 using var body = new MemoryStream();
                 response.Content.ReadAsStream().CopyTo(body);
                 downloadHandler.data = body.ToArray();
-                responseCode = (long)response.StatusCode;
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                error = response.IsSuccessStatusCode ? null : $"HTTP/1.1 {responseCode} {response.ReasonPhrase}";
+                error = response.IsSuccessStatusCode ? null : $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}";
             }
             catch (HttpRequestException)
             {

@@ -95,10 +95,6 @@ namespace UnityEngine
         /// </summary>
         internal bool appliedActive;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         /// <summary>
         /// With typeof(RectTransform) among the components, the transform is a RectTransform.
         /// </summary>
