@@ -307,8 +307,7 @@ namespace UnityEngine.AddressableAssets
         private static Exception Locate(string key, string type, out ContentCatalog.Asset asset, out string provider)
         {
             provider = "LocalProvider";
-            string assetKey = key;
-            asset = Catalog.assets.FirstOrDefault(a => a.key == assetKey && a.type == type);
+            asset = Catalog.assets.FirstOrDefault(a => a.key == key && a.type == type);
             if (asset == null)
             {
                 return new InvalidKeyException(key);
