@@ -49,31 +49,34 @@ namespace PlayFab
 
         public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (PlayFabHttp.Instance.IsLoggedIn(errorCallback))
+            PlayFabHttp client = PlayFabHttp.Instance;
+            if (client.IsLoggedIn(errorCallback))
             {
                 string path = Environment.GetEnvironmentVariable("PLAYFAB_TITLE_DATA");
                 var data = File.Exists(path)
                     ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path))
                     : new Dictionary<string, string>();
-                PlayFabHttp.Instance.Reply(() => resultCallback?.Invoke(new GetTitleDataResult { Data = data }));
+                client.Reply(() => resultCallback?.Invoke(new GetTitleDataResult { Data = data }));
             }
         }
 
         public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (PlayFabHttp.Instance.IsLoggedIn(errorCallback))
+            PlayFabHttp client = PlayFabHttp.Instance;
+            if (client.IsLoggedIn(errorCallback))
             {
-                UserData.TryGetValue(request.PlayFabId ?? PlayFabHttp.Instance.playFabId, out Dictionary<string, string> data);
+                UserData.TryGetValue(request.PlayFabId ?? client.playFabId, out Dictionary<string, string> data);
                 var records = (data ?? new Dictionary<string, string>()).ToDictionary(kvp => kvp.Key, kvp => new UserDataRecord { Value = kvp.Value });
-                PlayFabHttp.Instance.Reply(() => resultCallback?.Invoke(new GetUserDataResult { Data = records }));
+                client.Reply(() => resultCallback?.Invoke(new GetUserDataResult { Data = records }));
             }
         }
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (PlayFabHttp.Instance.IsLoggedIn(errorCallback))
+            PlayFabHttp client = PlayFabHttp.Instance;
+            if (client.IsLoggedIn(errorCallback))
             {
-                Dictionary<string, string> data = UserData[PlayFabHttp.Instance.playFabId];
+                Dictionary<string, string> data = UserData[client.playFabId];
                 foreach (KeyValuePair<string, string> kvp in request.Data)
                 {
                     data[kvp.Key] = kvp.Value;
