@@ -81,7 +81,7 @@ namespace PlayFab
                 {
                     data[kvp.Key] = kvp.Value;
                 }
-                PlayFabHttp.Instance.Reply(() => resultCallback?.Invoke(new UpdateUserDataResult()));
+                client.Reply(() => resultCallback?.Invoke(new UpdateUserDataResult()));
             }
         }
     }
