@@ -12,7 +12,7 @@ namespace GarviTec.Core.SaveSystem
     /// </summary>
     public abstract class SaveableSO : ScriptableObject, ISaveable
     {
-        [Tooltip("Unique identifier for this saveable object.")]
+        [field: Tooltip("Unique identifier for this saveable object.")]
         public string _saveKey { get; protected set; }
 
         [Header("PlayFab Service")]

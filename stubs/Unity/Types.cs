@@ -108,6 +108,7 @@ namespace UnityEngine
         }
     }
 
+    [AttributeUsage(AttributeTargets.Field)]
     public sealed class TooltipAttribute : PropertyAttribute
     {
         public TooltipAttribute(string tooltip)
