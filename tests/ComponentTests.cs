@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using GarviTec.Core.Events;
 using GarviTec.Core.Factory;
 using GarviTec.Core.GameData.Addressables.Utility;
@@ -195,12 +196,14 @@ namespace GarviTec.Core.Tests
         }
 
         [Fact]
-        public void RunsAPythonScriptAndLogsWhatItPrints()
+        public async Task RunsAPythonScriptAndLogsWhatItPrints()
         {
             string script = Path.Combine(PersistentData, "upload script.py");
-            File.WriteAllText(script, "import sys\nprint('uploading ' + sys.argv[1])\nsys.stderr.write('no token given')\n");
+            // More on stderr than a pipe holds, written before stdout.
+            File.WriteAllText(script, "import sys\nsys.stderr.write('no token given' * 10000)\nprint('uploading ' + sys.argv[1])\n");
 
-            AddressablesUtility.RunPythonScript(script, "LinuxPlayer_1.0");
+            Task run = Task.Run(() => AddressablesUtility.RunPythonScript(script, "LinuxPlayer_1.0"));
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(30000)));
             Assert.True(Logged(LogType.Log, "Python Script Output: uploading LinuxPlayer_1.0"));
             Assert.True(Logged(LogType.Error, "Python Script Error: no token given"));
         }

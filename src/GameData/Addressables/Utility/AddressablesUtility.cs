@@ -76,8 +76,9 @@ namespace GarviTec.Core.GameData.Addressables.Utility
 
                 using (Process process = Process.Start(psi))
                 {
-                    // Stdout is read to the end before stderr, so a script that fills the stderr
-                    // buffer first can block both processes.
+                    // Stderr is read in the background while stdout is read to the end, so a script
+                    // that fills the stderr buffer first cannot block both processes.
+                    var errorRead = process.StandardError.ReadToEndAsync();
                     using (StreamReader reader = process.StandardOutput)
                     {
                         string result = reader.ReadToEnd();
@@ -86,7 +87,7 @@ namespace GarviTec.Core.GameData.Addressables.Utility
 
                     using (StreamReader errorReader = process.StandardError)
                     {
-                        string error = errorReader.ReadToEnd();
+                        string error = errorRead.Result;
                         if (!string.IsNullOrEmpty(error))
                         {
                             UnityEngine.Debug.LogError($"Python Script Error: {error}");
