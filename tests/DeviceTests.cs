@@ -83,6 +83,15 @@ namespace GarviTec.Core.Tests
             nextSession.ApplySettings();
             Assert.Equal((4, 1), (nextSession.ResolutionIndex, nextSession.QualityLevel));
             Assert.Equal(1920, Screen.width);
+
+            // On a 4:3 screen the saved 1920x1080 is not listed: no resolution is chosen, and the
+            // settings still save.
+            Screen.currentResolution = new Resolution { width = 1024, height = 768 };
+            var otherScreen = Host.Asset<GraphicsSettingsSO>();
+            otherScreen.ApplySettings();
+            Assert.Equal(-1, otherScreen.ResolutionIndex);
+            otherScreen.SaveLocal();
+            Assert.Equal(1, (int)JObject.Parse(File.ReadAllText(Path.Combine(PersistentData, "save.json")))["GraphicsSettings_LinuxPlayer"]["QualityLevel"]);
         }
 
         [Theory]

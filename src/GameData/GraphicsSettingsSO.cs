@@ -200,7 +200,7 @@ namespace GarviTec.Core.GameData
         {
             var data = new GraphicsSettings
             {
-                Resolution = AvailableResolutions[ResolutionIndex],
+                Resolution = ResolutionIndex >= 0 ? AvailableResolutions[ResolutionIndex] : null,
                 AspectRatio = aspectRatio,
                 QualityLevel = QualityLevel
             };
@@ -217,7 +217,7 @@ namespace GarviTec.Core.GameData
                 if (data != null)
                 {
                     // A saved resolution missing from the current list gives -1, which
-                    // ApplySettings then rejects.
+                    // ApplySettings then rejects and GenerateJson saves as no resolution.
                     ResolutionIndex = Array.IndexOf(AvailableResolutions, data.Resolution);
                     QualityLevel = data.QualityLevel;
                     Debug.Log($"Graphics settings restored. ResolutionIndex: {ResolutionIndex}, QualityLevel: {QualityLevel}");
