@@ -77,17 +77,18 @@ namespace GarviTec.Core.GameData
         private void FetchAllPairs(Action<Dictionary<string, string>> onSuccess, Action<string> onError)
         {
             // Title data is fetched first, then user data; either failure stops the chain and
-            // reports its error.
+            // reports its error. Each copy loop reads a snapshot, because the data handed back is
+            // the cache that it writes.
             GetTitleData(titleData =>
             {
-                foreach (var kvp in titleData)
+                foreach (var kvp in new Dictionary<string, string>(titleData))
                 {
                     TitleDataCache[kvp.Key] = kvp.Value;
                 }
 
                 GetUserData(userData =>
                 {
-                    foreach (var kvp in userData)
+                    foreach (var kvp in new Dictionary<string, string>(userData))
                     {
                         UserDataCache[kvp.Key] = kvp.Value;
                     }
