@@ -41,6 +41,15 @@ namespace GarviTec.Core.Tests
             channel.OnProgressUpdated(0.456f);
             Assert.Equal("46%", progress.text);
 
+            // A fade-in started during a fade-out keeps the screen and the loading object shown.
+            channel.OnEventRaised(false, 0.5f, Color.white);
+            Host.RunUntil(() => false, 0.2f);
+            channel.OnEventRaised(true, 0.5f, Color.white);
+            Host.RunUntil(() => false, 0.6f);
+            Assert.True(fade.activeSelf);
+            Assert.True(loading.activeSelf);
+            Assert.Equal(1f, group.alpha);
+
             channel.OnEventRaised(false, 0.5f, Color.white);
             Assert.False(group.interactable);
             Host.RunUntil(() => false, 0.6f);

@@ -84,13 +84,14 @@ namespace GarviTec.Core.Utility.Tweenables
                 // If we tweened to 0 and we should deactivate it, deactivate it when tween finishes
                 if (alphaTween.startValue > alphaTween.targetValue)
                 {
-                    // The flag is read when the tween ends, not when it starts.
+                    // The flag is read when the tween ends, not when it starts, so a fade-in
+                    // started meanwhile keeps both objects active.
                     if (m_DeactivateOnClose && !m_IsShowing)
                     {
                         gameObject.SetActive(false);
                     }
 
-                    if (deactivateOnfinish != null)
+                    if (deactivateOnfinish != null && !m_IsShowing)
                     {
                         deactivateOnfinish.SetActive(false);
                     }
@@ -127,6 +128,7 @@ namespace GarviTec.Core.Utility.Tweenables
         // Fades the GameObject and activates it.
         protected void StartFadeIn(float duration, GameObject _fadeObject = null)
         {
+            m_IsShowing = true;
             if (_fadeObject != null)
             {
                 _fadeObject.SetActive(true);
