@@ -150,6 +150,20 @@ namespace GarviTec.Core.Tests
         }
 
         [Fact]
+        public void StartsWhenOnlineAgainWithTheOverrideInstalledBeforeStart()
+        {
+            connection.NotifyConnectionStatus(true);
+            Host.Add<GitHubWebRequestOverride>(new GameObject("Override"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection });
+            Host.RunUntil(download.IsWebRequestOverrideComplete, 1f);
+            connection.NotifyConnectionStatus(false);
+            Host.Add<AddressableDownloadManager>(new GameObject("Download"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection, GameConfig = config, labels = new[] { "Core" } });
+            Host.Frame(0.1f);
+
+            connection.NotifyConnectionStatus(true);
+            Assert.True(Host.RunUntil(() => events.Contains("completed"), 2f));
+        }
+
+        [Fact]
         public void ReportsTheGameOutdatedInsteadOfDownloading()
         {
             config.GameAvailableVersion = "2.0";

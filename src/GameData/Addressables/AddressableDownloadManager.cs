@@ -84,6 +84,7 @@ namespace GarviTec.Core.GameData.Addressables
             {
                 GameLogger.LogWarning("Waiting for internet or WebRequestOverride completion.", this);
                 _isWaitingForConnection = !hasInternet;
+                _isOverrideComplete = isOverrideComplete;
             }
         }
 
@@ -135,8 +136,8 @@ namespace GarviTec.Core.GameData.Addressables
             GameLogger.Log($"Connection status updated: {(isConnected ? "Connected" : "Disconnected")}", this);
             _isWaitingForConnection = !isConnected;
 
-            // Downloading also needs the override flag, which is only set by
-            // HandleOverrideStatusChanged, not by the check in Start.
+            // Downloading also needs the override flag, set by the check in Start and by
+            // HandleOverrideStatusChanged.
             if (isConnected && _isOverrideComplete && !_isWaitingForConnection)
             {
                 GameLogger.Log("Connection restored and override complete. Ready for downloads.", this);
