@@ -52,7 +52,7 @@ namespace GarviTec.Core.Tests
         }
 
         [Fact]
-        public void KeepsCheckingAfterLoginAndReportsALostNetwork()
+        public void KeepsCheckingAfterLoginAndReportsTheNetworkLostAndBack()
         {
             StartConnectionManager();
             Host.RunUntil(() => reported.Count > 0, 1f);
@@ -60,15 +60,32 @@ namespace GarviTec.Core.Tests
 
             Assert.True(Host.RunUntil(() => reported.Count > 1, 6f));
             Assert.Equal(new[] { true, false }, reported);
+
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Assert.True(Host.RunUntil(() => reported[^1], 6f));
         }
 
         [Fact]
-        public void ReportsOfflineAndTriesAgainWhenTheLoginFails()
+        public void StartsOfflineThenLogsInWhenTheNetworkComes()
+        {
+            Application.internetReachability = NetworkReachability.NotReachable;
+            StartConnectionManager();
+            Host.RunUntil(() => reported.Count > 0, 1f);
+
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Assert.True(Host.RunUntil(() => reported[^1], 6f));
+            Assert.True(playFab.IsLoggedIn);
+        }
+
+        [Fact]
+        public void ReportsOfflineAndTriesAgainEveryIntervalWhenTheLoginFails()
         {
             SystemInfo.deviceUniqueIdentifier = "";
             StartConnectionManager();
 
-            Assert.True(Host.RunUntil(() => reported.Count > 2, 1f));
+            // At start, then after 5 s and 10 s.
+            Host.RunUntil(() => false, 12f);
+            Assert.Equal(3, reported.Count);
             Assert.All(reported, Assert.False);
             Assert.False(playFab.IsLoggedIn);
             Assert.True(Logged(LogType.Error, "Playfab login error"));

@@ -46,6 +46,7 @@ namespace GarviTec.Core.Network
         {
             // Reachability only says a network route exists. Online status is reported only after
             // title data loads.
+            bool wasConnected = _isConnected;
             _isConnected = Application.internetReachability != NetworkReachability.NotReachable;
 
             if (_isConnected)
@@ -55,12 +56,22 @@ namespace GarviTec.Core.Network
                 {
                     PerformPlayFabLogin();
                 }
+                else if (!wasConnected)
+                {
+                    // The network is back after a loss: online is reported again from title data.
+                    TestPlayFabTitleData();
+                }
             }
             else
             {               
-                // Offline is reported on every check that finds no network.
+                // Offline is reported on every check that finds no network. Before the monitor
+                // loop runs, the next check comes after checkInterval.
                 connectionChannelSO.NotifyConnectionStatus(false);
                 GameLogger.Log("No internet connection.", this);
+                if (!_isStarted)
+                {
+                    Invoke(nameof(CheckAndNotifyConnection), checkInterval);
+                }
             }
         }
 
@@ -88,15 +99,15 @@ namespace GarviTec.Core.Network
                     _isStarted = true;
                     GameLogger.Log("logged in PlayFab.", this);
                     // The polling loop starts only after a successful login. Before that, checks
-                    // run only from Start and from the login error path.
+                    // run from Start, and again after checkInterval while offline or after a
+                    // login error.
                     StartCoroutine(MonitorConnection());
                 },
                 onError: (error) =>
                 {
                     connectionChannelSO.NotifyConnectionStatus(false);
-                    // Re-checks at once. While reachability still reports a network, this calls
-                    // login again with no delay.
-                    CheckAndNotifyConnection();
+                    // Re-checks after checkInterval, so a failing login is not retried at once.
+                    Invoke(nameof(CheckAndNotifyConnection), checkInterval);
                     GameLogger.LogError("Playfab login error: " + error + ". Changed to no internet connection.", this);
 
                 }

@@ -217,5 +217,19 @@ namespace UnityEngine
         {
             return Host.StartCoroutine(this, routine);
         }
+
+        /// <summary>
+        /// Runs the method, found by name as a message is, after time seconds of game time.
+        /// </summary>
+        public void Invoke(string methodName, float time)
+        {
+            StartCoroutine(Invoked(methodName, time));
+        }
+
+        private IEnumerator Invoked(string methodName, float time)
+        {
+            yield return new WaitForSeconds(time);
+            Host.Send(this, methodName);
+        }
     }
 }
