@@ -32,7 +32,7 @@ namespace GarviTec.Core.GameData.Addressables
         private bool isOverrided;
         /// <summary>
         /// Guards against starting more than one polling coroutine; cleared when the poll finds a
-        /// connection.
+        /// connection, and on disable, which may stop the poll.
         /// </summary>
         private bool isWaitingForConnection = false;
         public string LogTag => _logTag;
@@ -63,6 +63,7 @@ namespace GarviTec.Core.GameData.Addressables
         private void OnDisable()
         {
             internetConnectionChannelSO.OnConnectionStatusChanged -= HandleConnectionStatusChanged;
+            isWaitingForConnection = false;
         }
         private void HandleConnectionStatusChanged(bool isConnected)
         {
@@ -98,6 +99,8 @@ namespace GarviTec.Core.GameData.Addressables
                 yield return new WaitForSeconds(5f);
             }
             isWaitingForConnection = false;
+            if (isOverrided)
+                yield break;
             GameLogger.Log("Connected. Initializing Manifest.", this);
             StartCoroutine(InitializeManifestAndRegisterOverride());
         }
