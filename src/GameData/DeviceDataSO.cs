@@ -51,12 +51,14 @@ namespace GarviTec.Core.GameData
             operatingSystem = SystemInfo.operatingSystem;
             // Statistics start fresh on every enable, before any sample arrives.
             ResetFPSMetrics();
-            fpsEventChannel.OnFPSUpdated += UpdateFPSData;
+            if (fpsEventChannel != null)
+                fpsEventChannel.OnFPSUpdated += UpdateFPSData;
         }
 
         private void OnDisable()
         {
-            fpsEventChannel.OnFPSUpdated -= UpdateFPSData;
+            if (fpsEventChannel != null)
+                fpsEventChannel.OnFPSUpdated -= UpdateFPSData;
         }
         
         /// <summary>

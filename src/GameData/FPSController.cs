@@ -67,6 +67,8 @@ namespace GarviTec.Core.GameData
 
         private void OnEnable()
         {
+            if (fpsEventChannel == null)
+                return;
             // Pushes the local threshold into the shared channel on every enable, overriding
             // whatever value the asset held.
             fpsEventChannel.lowFPSThreshold = lowFPSThreshold;
@@ -76,6 +78,8 @@ namespace GarviTec.Core.GameData
 
         private void OnDisable()
         {
+            if (fpsEventChannel == null)
+                return;
             fpsEventChannel.OnDisplayFPSChanged -= HandleDisplayFPSChanged;
             fpsEventChannel.OnLowFPS -= HandleLowFPS;
         }
@@ -91,7 +95,8 @@ namespace GarviTec.Core.GameData
                 // shown as 61.
                 int fps = Mathf.RoundToInt(frameCount / elapsedTime);
 
-                fpsEventChannel.UpdateFPS(fps);
+                if (fpsEventChannel != null)
+                    fpsEventChannel.UpdateFPS(fps);
                 UpdateFPSUI(fps);
 
                 // Both counters reset only after a publish, so a long frame stretches the window
