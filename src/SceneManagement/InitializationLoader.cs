@@ -60,6 +60,7 @@ namespace GarviTec.Core.SceneManagement
 
         private void OnDisable()
         {
+            _downloadChannel.OnDownloadCompleted -= HandleDownloadCompleted;
         }
 
         #endregion
@@ -183,6 +184,7 @@ namespace GarviTec.Core.SceneManagement
             GameLogger.Log("Raising event to load Main Menu...", this);
             
             objReference.Result.RaiseEvent(_menuToLoad, true, false);
+            Addressables.Release(objReference);
             
             GameLogger.Log("Running SceneManager.UnloadSceneAsync(0)", this);
             // Unloads build index 0 asynchronously, after the menu request has been raised.

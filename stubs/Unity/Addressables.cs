@@ -266,6 +266,11 @@ namespace UnityEngine.AddressableAssets
             ReleaseAsset(handle.op.result as Object);
         }
 
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
+        {
+            ReleaseAsset(handle.op.result as Object);
+        }
+
         internal static bool ReleaseAsset(Object asset)
         {
             string key = loaded.FirstOrDefault(entry => ReferenceEquals(entry.Value.asset, asset)).Key;
