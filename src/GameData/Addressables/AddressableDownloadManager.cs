@@ -231,12 +231,14 @@ namespace GarviTec.Core.GameData.Addressables
                 if (downloadSizeHandle.Status != AsyncOperationStatus.Succeeded)
                 {
                     _assetDownloadChannelSO.RaiseDownloadFailed("Erro ao calcular o tamanho do download para label: " + label);
+                    Addressables.Release(downloadSizeHandle);
                     _isDownloading = false;
                     yield break;
                 }
 
                 GameLogger.Log($"Tamanho do download do lalbel {label}: {downloadSizeHandle.Result / 1048576f} MB", this);
                 totalDownloadSize += downloadSizeHandle.Result;
+                Addressables.Release(downloadSizeHandle);
             }     
             
             GameLogger.Log($"Tamanho total do download: {totalDownloadSize / 1048576f} MB", this);
