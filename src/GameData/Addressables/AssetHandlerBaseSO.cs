@@ -60,6 +60,8 @@ namespace GarviTec.Core.GameData.Addressables
                     else
                     {
                         SOLogger.LogError($"Failed to load asset: {reference.RuntimeKey}", this);
+                        // Released at once, since UnloadAssets releases only loaded references.
+                        reference.ReleaseAsset();
                     }
 
                     loadedAssets++;
