@@ -105,14 +105,24 @@ namespace GarviTec.Core.Tests
             download.OnGameOutDated += () => events.Add("outdated");
         }
 
+        private void StartOverride()
+        {
+            Host.Add<GitHubWebRequestOverride>(new GameObject("Override"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection });
+        }
+
+        private void StartDownloadManager(string label, bool forceDownload = false)
+        {
+            Host.Add<AddressableDownloadManager>(new GameObject("Download"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection, GameConfig = config, labels = new[] { label }, forceDownload });
+        }
+
         /// <summary>
         /// Starts the override and the download manager, then reports online, as the connection
         /// manager does once logged in.
         /// </summary>
         private void Download(string label, bool forceDownload = false)
         {
-            Host.Add<GitHubWebRequestOverride>(new GameObject("Override"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection });
-            Host.Add<AddressableDownloadManager>(new GameObject("Download"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection, GameConfig = config, labels = new[] { label }, forceDownload });
+            StartOverride();
+            StartDownloadManager(label, forceDownload);
             Host.Frame(0.1f);
             connection.NotifyConnectionStatus(true);
             Host.RunUntil(() => events.Any(e => e != "started"), 10f);
@@ -142,8 +152,8 @@ namespace GarviTec.Core.Tests
         public void StartsOnceTheOverrideIsInstalledWhenAlreadyOnlineAtStart()
         {
             connection.NotifyConnectionStatus(true);
-            Host.Add<GitHubWebRequestOverride>(new GameObject("Override"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection });
-            Host.Add<AddressableDownloadManager>(new GameObject("Download"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection, GameConfig = config, labels = new[] { "Core" } });
+            StartOverride();
+            StartDownloadManager("Core");
 
             Host.RunUntil(() => events.Contains("completed"), 10f);
             Assert.Equal(new[] { "started", "completed" }, events);
@@ -153,10 +163,10 @@ namespace GarviTec.Core.Tests
         public void StartsWhenOnlineAgainWithTheOverrideInstalledBeforeStart()
         {
             connection.NotifyConnectionStatus(true);
-            Host.Add<GitHubWebRequestOverride>(new GameObject("Override"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection });
+            StartOverride();
             Host.RunUntil(download.IsWebRequestOverrideComplete, 1f);
             connection.NotifyConnectionStatus(false);
-            Host.Add<AddressableDownloadManager>(new GameObject("Download"), new { _assetDownloadChannelSO = download, internetConnectionChannelSO = connection, GameConfig = config, labels = new[] { "Core" } });
+            StartDownloadManager("Core");
             Host.Frame(0.1f);
 
             connection.NotifyConnectionStatus(true);
