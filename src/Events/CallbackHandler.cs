@@ -52,10 +52,10 @@ namespace GarviTec.Core.Events
             // a second entry.
             for (int i = 0; i < delegates.Count; i++)
             {
-                Entry entt = delegates[i];
-                if (entt.eventID == eventID)
+                Entry entry = delegates[i];
+                if (entry.eventID == eventID)
                 {
-                    ent = entt;
+                    ent = entry;
                     break;
                 }
             }

@@ -119,9 +119,9 @@ namespace GarviTec.Core.GameData
         /// <summary>
         /// True means the channel reports a low rate and the text turns red; false restores white.
         /// </summary>
-        private void HandleLowFPS(bool fpsstatus)
+        private void HandleLowFPS(bool isLowFPS)
         {
-            if (fpsstatus)
+            if (isLowFPS)
             {
                 if (_fpsTextTMP != null)
                 {

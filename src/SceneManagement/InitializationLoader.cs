@@ -20,7 +20,7 @@ namespace GarviTec.Core.SceneManagement
         [SerializeField] private GameSceneSO _menuToLoad;
         [Header("Broadcasting on")] 
         [SerializeField] private AssetReference _menuLoadChannel;
-        private AsyncOperationHandle<LoadEventChannelSO> objReference;
+        private AsyncOperationHandle<LoadEventChannelSO> _menuLoadChannelHandle;
 
         [Header("Listening on")] 
         [SerializeField] private AddressablesDownloadEventChannelSO _downloadChannel;
@@ -172,7 +172,7 @@ namespace GarviTec.Core.SceneManagement
         
         private void OnMenuChannelLoaded(AsyncOperationHandle<LoadEventChannelSO> obj)
         {
-            objReference = obj;
+            _menuLoadChannelHandle = obj;
             
             GameLogger.Log("Menu event channel loaded.", this);
             
@@ -183,8 +183,8 @@ namespace GarviTec.Core.SceneManagement
         {
             GameLogger.Log("Raising event to load Main Menu...", this);
             
-            objReference.Result.RaiseEvent(_menuToLoad, true, false);
-            Addressables.Release(objReference);
+            _menuLoadChannelHandle.Result.RaiseEvent(_menuToLoad, true, false);
+            Addressables.Release(_menuLoadChannelHandle);
             
             GameLogger.Log("Running SceneManager.UnloadSceneAsync(0)", this);
             // Unloads build index 0 asynchronously, after the menu request has been raised.
