@@ -179,8 +179,7 @@ namespace GarviTec.Core.SaveSystem
                 if (data != null && data.TryGetValue(_saveKey, out var saveJson))
                 {
                     // Re-serializes the nested entry so RestoreFromJson receives JSON text again.
-                    string jsonOBJ = JsonConvert.SerializeObject(saveJson);
-                    RestoreFromJson(jsonOBJ);
+                    RestoreFromJson(JsonConvert.SerializeObject(saveJson));
                     Debug.Log($"[{_saveKey}] Loaded from local file {path}");
                 }
                 else
