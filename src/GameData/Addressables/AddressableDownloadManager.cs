@@ -255,7 +255,7 @@ namespace GarviTec.Core.GameData.Addressables
                 var downloadHandle = Addressables.DownloadDependenciesAsync(labels, Addressables.MergeMode.Union, false);
                 yield return MonitorDownloadProgress(downloadHandle);
 
-                Addressables.Release(downloadHandle); // Libera mem?ria
+                Addressables.Release(downloadHandle); // Libera memória
             }
             else
             {

@@ -116,7 +116,7 @@ namespace GarviTec.Core.GameData.Addressables
         /// </summary>
         public void UpdateProgress(float currentProgress)
         {
-            // ? Fun??o auxiliar para formatar os bytes
+            // Função auxiliar para formatar os bytes
             string FormatSize(float sizeInBytes)
             {
                 // Binary units: 1 KB = 1024 B, so 1048576 B shows as "1.00 MB" and 1536 B as "1.50
@@ -143,15 +143,15 @@ namespace GarviTec.Core.GameData.Addressables
                 }
             }
 
-            // ? Calcula o total e o baixado
+            // Calcula o total e o baixado
             string totalFormatted = FormatSize(_channel._totalSize);
             // Example: total 200 MB at progress 0.25 shows "50.00 MB/200.00 MB" and "25.0%".
             string downloadedFormatted = FormatSize(_channel._totalSize * currentProgress);
 
-            // ? Formata o texto de progresso
+            // Formata o texto de progresso
             string progressText = $"<size=90%>{downloadedFormatted}/{totalFormatted} \n <size=100%>{currentProgress * 100:F1}%";
 
-            // ? Atualiza o texto animado
+            // Atualiza o texto animado
             AnimateProgressText(progressText);
         }
 
